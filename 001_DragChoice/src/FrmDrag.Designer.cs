@@ -83,7 +83,8 @@ namespace DragChoice
             //加载主背景图片
             pictureMain.SizeMode = PictureBoxSizeMode.AutoSize;
             pictureMain.BorderStyle = BorderStyle.FixedSingle;
-            pictureMain.Image = (Image)new Bitmap(ksAppDataPath_QNo + "\\main.jpg");
+            // A 32bpp copy: Mono paints nothing behind the transparent options over a 24bpp image.
+            pictureMain.Image = (Image)new Bitmap(new Bitmap(ksAppDataPath_QNo + "\\main.jpg"));
             pictureMain.Location = new Point(0, 0);
             panel1.Location = new Point(10, 10);
             panel1.Width = pictureMain.Width;
@@ -298,7 +299,7 @@ namespace DragChoice
         {
             DialogResult res=MessageBox.Show("重置将清除已编辑的所有内容，请确认是否重新选择？", "重置提示",MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
             if (res == DialogResult.Cancel) return;
-            for (int p = 0; p < picCount; p++)
+            for (int p = 0; p < objCount; p++)
             {
                 dragPic[p] = new Point(-1, -1);
             }
