@@ -511,9 +511,8 @@ namespace QuameLia{
 		private static string str2simple(string str)
 		{
             // Quotes are replaced, not escaped, so the text can sit inside a single-quoted
-            // attribute; both quote kinds end up as ~ and the original cannot be restored. & and <
-            // are not handled.
-            return str.Replace("'", "~").Replace("\"", "~").Replace("\r", " ").Replace("\n", " ");
+            // attribute; both quote kinds end up as ~ and the original cannot be restored.
+            return str.Replace("&", "&amp;").Replace("<", "&lt;").Replace("'", "~").Replace("\"", "~").Replace("\r", " ").Replace("\n", " ");
 		}
 
         /// <summary>
