@@ -149,6 +149,17 @@ namespace Tests
         }
 
         [Fact]
+        public void KeepsAPlacementForEachOfMoreThanTenPoints()
+        {
+            File.WriteAllText(question + "imtest.rar", "20,200;120,200\r\n" + string.Join(";", Enumerable.Range(0, 11).Select(i => i * 40 + ",50")));
+            Open();
+
+            Drag(1, new Point(400, 50));
+
+            Assert.Equal("10,1;" + string.Concat(Enumerable.Repeat("-1,-1;", 10)), Placements);
+        }
+
+        [Fact]
         public void UndoTakesBackTheLastPlacement()
         {
             Open();
@@ -168,10 +179,12 @@ namespace Tests
             Drag(0, new Point(100, 50));
             Drag(0, new Point(200, 50));
             Drag(1, new Point(300, 50));
-            Assert.Equal("0,0;1,0;2,1;", Placements);
+            // The option moved on from the first point leaves it empty.
+            Assert.Equal(new Point(200, 50), Centre(Options[0]));
+            Assert.Equal("0,-1;1,0;2,1;", Placements);
 
             Redo("Cancel");
-            Assert.Equal("0,0;1,0;2,1;", Placements);
+            Assert.Equal("0,-1;1,0;2,1;", Placements);
             Assert.Equal(new Point(300, 50), Centre(Options[1]));
 
             Redo("OK");

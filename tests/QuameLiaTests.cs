@@ -57,8 +57,14 @@ namespace Tests
         [Fact]
         public void ExportsTheOneTableOfAJet4DatabaseWithTextWhole()
         {
-            XElement table = Export(Path.Combine(Data, "DateTestDatabase.mdb")).Elements("table").Single();
+            // A folder name with "&" must come through in <conn> as text.
+            string mdbFile = Path.Combine(Path.GetTempPath(), "R&D " + Path.GetRandomFileName() + ".mdb");
+            File.Copy(Path.Combine(Data, "DateTestDatabase.mdb"), mdbFile);
+            XElement root = Export(mdbFile);
+            File.Delete(mdbFile);
+            XElement table = root.Elements("table").Single();
 
+            Assert.Equal(mdbFile, (string)root.Element("conn"));
             Assert.Equal("DateTest", (string)table.Attribute("name"));
             XElement[] rows = table.Element("datas").Elements("data").ToArray();
             Assert.Equal(6, rows.Length);

@@ -25,7 +25,7 @@ namespace DragChoice
         private int picCount = 2;
         private int objCount = 1;
         private Button btnRevoke;
-        private Point[] dragPic = new Point[10];//只记录选项位置，以便重做及撤回操作
+        private Point[] dragPic = null;//只记录选项位置，以便重做及撤回操作
 
 
         public FrmDrag()
@@ -72,6 +72,7 @@ namespace DragChoice
             List<string> oList = StringOper.StrToList(structList[1], 0, ';');
             objCount = oList.Count;
             objPoint = new Point[objCount];
+            dragPic = new Point[objCount];
 
             for (int o = 0; o < objCount; o++)
             {
@@ -125,6 +126,7 @@ namespace DragChoice
                     {
                         g.DrawImage(bm, new Rectangle(0, 0, bmBak.Width, bmBak.Height));
                     }
+                    bm.Dispose();
                     for (int h = 0; h < bmBak.Height; h++)
                     {
                         for (int w = 0; w < bmBak.Width; w++)
@@ -185,7 +187,7 @@ namespace DragChoice
                 dragPic[d] = new Point(xP, yP);
             }
 
-            for (int d = dList.Count; d < 10; d++)
+            for (int d = dList.Count; d < objCount; d++)
             {
                 dragPic[d] = new Point(-1, -1);
             }
@@ -273,6 +275,11 @@ namespace DragChoice
         }
 
         private void saveLocation(int objNo, int picNo) {
+            //选项移到别的位置时，原位置不再记录它
+            for (int o = 0; o < objCount; o++)
+            {
+                if (dragPic[o].Y == picNo) dragPic[o].Y = -1;
+            }
             for (int o = 0; o < objCount; o++)
             {
                 if (dragPic[o].X == objNo)

@@ -56,7 +56,8 @@ namespace SysCopy
             string fNameOrg = sysDestPath + "\\zxrdexam.exe";
             vInfo = FileVersionInfo.GetVersionInfo(fNameOrg);
             string fVOrg = vInfo.ProductVersion.Trim();
-            int retCodeCom=String.Compare(fVTech , fVOrg);
+            Version vTech, vOrg;
+            int retCodeCom = Version.TryParse(fVTech, out vTech) && Version.TryParse(fVOrg, out vOrg) ? vTech.CompareTo(vOrg) : String.Compare(fVTech , fVOrg);
             if (retCodeCom < 0)
                 return;
            

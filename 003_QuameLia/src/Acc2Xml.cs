@@ -40,13 +40,13 @@ namespace QuameLia{
                 conn = new OleDbConnection(ConnStr);
                 conn.Open();
                 xml.Append("\r\n<conn>");
-                xml.Append(mdbFile);
+                xml.Append(str2simple(mdbFile));
                 xml.Append("</conn>");
             }
             catch (Exception oo)
             {
                 xml.Append("\r\n<errconn>");
-                xml.Append(oo.Message);
+                xml.Append(str2simple(oo.Message));
                 xml.Append("</errconn>");
                 // On a connection failure the document holds only the error text, with no tables
                 // or queries.
@@ -267,7 +267,7 @@ namespace QuameLia{
                 xml.Append(rowField["COLUMN_DEFAULT"].ToString());
 
                 xml.Append("' description='");
-                xml.Append(rowField["DESCRIPTION"].ToString());
+                xml.Append(str2simple(rowField["DESCRIPTION"].ToString()));
 
                 // This opens the file again through DAO for each field, so a table with N fields
                 // opens the database N times.
@@ -382,7 +382,7 @@ namespace QuameLia{
             }
             // The leading quote closes the previous attribute. The value is left open and is
             // closed by the next piece or by the field's closing quote.
-            return "' " + nameJc + "='" + propValue;
+            return "' " + nameJc + "='" + str2simple(propValue ?? "");
         }
 
         /// <summary>
@@ -408,10 +408,9 @@ namespace QuameLia{
                 for (int k = 0; k < ds.Tables[0].Columns.Count; k++)
                 {
                     string columnName = ds.Tables[0].Columns[k].ColumnName;
-                    // The column name is used as the XML attribute name as it stands. Names with
-                    // spaces or other characters invalid in XML produce a document that will not
-                    // parse.
-                    xml.Append(columnName);
+                    // The column name is the XML attribute name; characters invalid there, such as a
+                    // space or a leading digit, are encoded as _xHHHH_ (XmlConvert.DecodeName undoes it).
+                    xml.Append(System.Xml.XmlConvert.EncodeLocalName(columnName));
                     xml.Append("='");
 
                     // DBNull becomes an empty string, so null and empty text look the same in the
@@ -479,9 +478,10 @@ namespace QuameLia{
         /// <param name="enCoding"></param>
         private void WriteFile(string fileName, string fileTxt, string enCoding = "GB2312")
         {
-            // This collapses doubled backslashes; the second pass catches runs of three or more.
-            fileName = fileName.Replace("\\\\", "\\");
-            fileName = fileName.Replace("\\\\", "\\");
+            // This collapses doubled backslashes after the first character, so the leading \\ of a
+            // network path stays; the second pass catches runs of three or more.
+            fileName = fileName.Substring(0, 1) + fileName.Substring(1).Replace("\\\\", "\\");
+            fileName = fileName.Substring(0, 1) + fileName.Substring(1).Replace("\\\\", "\\");
 
             FileInfo fi = new FileInfo(fileName);
             // A bare file name gives the current directory, which already exists.
