@@ -85,7 +85,10 @@ namespace DragChoice
             pictureMain.SizeMode = PictureBoxSizeMode.AutoSize;
             pictureMain.BorderStyle = BorderStyle.FixedSingle;
             // A 32bpp copy: Mono paints nothing behind the transparent options over a 24bpp image.
-            pictureMain.Image = (Image)new Bitmap(new Bitmap(ksAppDataPath_QNo + "\\main.jpg"));
+            using (Bitmap jpg = new Bitmap(ksAppDataPath_QNo + "\\main.jpg"))
+            {
+                pictureMain.Image = (Image)new Bitmap(jpg);
+            }
             pictureMain.Location = new Point(0, 0);
             panel1.Location = new Point(10, 10);
             panel1.Width = pictureMain.Width;
