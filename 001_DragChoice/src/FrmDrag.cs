@@ -87,7 +87,7 @@ namespace DragChoice
             // A 32bpp copy: Mono paints nothing behind the transparent options over a 24bpp image.
             using (Bitmap jpg = new Bitmap(ksAppDataPath_QNo + "\\main.jpg"))
             {
-                pictureMain.Image = (Image)new Bitmap(jpg);
+                pictureMain.Image = new Bitmap(jpg);
             }
             pictureMain.Location = new Point(0, 0);
             panel1.Location = new Point(10, 10);
@@ -146,7 +146,7 @@ namespace DragChoice
 
                 pictureBoxN.SizeMode = PictureBoxSizeMode.AutoSize;
                 pictureBoxN.BorderStyle = BorderStyle.None;
-                pictureBoxN.Image = (Image)bmBak;
+                pictureBoxN.Image = bmBak;
                 pictureBoxN.Tag = p;
                 pictureBoxN.Cursor = Cursors.SizeAll;
 
@@ -238,16 +238,12 @@ namespace DragChoice
 
         private void pictureBoxN_MouseDown(object sender, MouseEventArgs e)
         {
-            PictureBox thisBox = (PictureBox)sender;
-            int thisTag = StringOper.ObjectToInt(thisBox.Tag);
-
             downPoint = new Point(e.X, e.Y);
         }
 
         private void pictureBoxN_MouseMove(object sender, MouseEventArgs e)
         {
             PictureBox thisBox = (PictureBox)sender;
-            int thisTag = StringOper.ObjectToInt(thisBox.Tag);
 
             if (e.Button == MouseButtons.Left)
             {

@@ -38,22 +38,22 @@ namespace Common
         /// <returns>list</returns>
         public static List<string> ReadMultiFileToList(string fileName, string enCoding = "GB2312")
         {
-            List<string> s0 = new List<string>();
+            List<string> lines = new List<string>();
             if (!File.Exists(fileName))
             {
-                return s0;
+                return lines;
             }
             try
             {
-                foreach (string lineLine in File.ReadAllLines(fileName, Encoding.GetEncoding(enCoding)))
+                foreach (string line in File.ReadAllLines(fileName, Encoding.GetEncoding(enCoding)))
                 {
-                    if (lineLine.Trim() != "") s0.Add(lineLine);
+                    if (line.Trim() != "") lines.Add(line);
                 }
             }
             catch
             {
             }
-            return s0;
+            return lines;
         }
 
         /// <summary>
