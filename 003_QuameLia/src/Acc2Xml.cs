@@ -57,7 +57,7 @@ namespace QuameLia{
             // Foreign keys and queries come before the tables, so a reader sees the relations
             // before any table data.
             xml.Append(GetForeignKey());
-            xml.Append(GetQueryDefintion());
+            xml.Append(GetQueryDefinition());
 
             List<zxTabel> MbList = GetTableNameList();
             // A null list means reading the schema failed and was logged; an empty list means the
@@ -70,25 +70,25 @@ namespace QuameLia{
             }
             else
             {
-                foreach (zxTabel TabelName in MbList)
+                foreach (zxTabel table in MbList)
                 {
                     // System tables and any other TABLE_TYPE values are skipped. Only plain tables
                     // get field and key metadata; views get data only.
-                    if (TabelName.tableType.ToUpper() == "TABLE")
+                    if (table.tableType.ToUpper() == "TABLE")
                     {
                         xml.Append("\r\n<table name='");
-                        xml.Append(TabelName.tableName);
+                        xml.Append(table.tableName);
                         xml.Append("'>");
-                        xml.Append(GetTableFieldNameList(mdbFile, TabelName.tableName));
-                        xml.Append(GetDatasFromTable(TabelName.tableName));
+                        xml.Append(GetTableFieldNameList(mdbFile, table.tableName));
+                        xml.Append(GetDatasFromTable(table.tableName));
                         xml.Append("\r\n</table>");
                     }
-                    else if (TabelName.tableType.ToUpper() == "VIEW")
+                    else if (table.tableType.ToUpper() == "VIEW")
                     {
                         xml.Append("\r\n<view name='");
-                        xml.Append(TabelName.tableName);
+                        xml.Append(table.tableName);
                         xml.Append("'>");
-                        xml.Append(GetDatasFromTable(TabelName.tableName));
+                        xml.Append(GetDatasFromTable(table.tableName));
                         xml.Append("\r\n</view>");
                     }
                 }
@@ -138,8 +138,6 @@ namespace QuameLia{
                 DataTable dtSchema = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, null });
                 foreach (DataRow rowField in dtSchema.Rows)
                 {
-                    string mbtype = rowField["TABLE_TYPE"].ToString();
-                    string mbName = rowField["TABLE_NAME"].ToString();
                     zxTabel tb = new zxTabel(rowField["TABLE_TYPE"].ToString(), rowField["TABLE_NAME"].ToString());
                     List.Add(tb);
                 }
@@ -214,14 +212,14 @@ namespace QuameLia{
            
             // This is the zero-based order of rows in the schema result. It is separate from
             // ORDINAL_POSITION, which the provider reports starting at one.
-            int izl = 0;
+            int fieldIndex = 0;
             StringBuilder xml = new StringBuilder();
 
             xml.Append("\r\n<fields>");
             foreach (DataRow rowField in dtSchema.Rows)
             {
                 xml.Append("\r\n<field id='");
-                xml.Append(izl);
+                xml.Append(fieldIndex);
                 xml.Append("' name='");
                 xml.Append(rowField["COLUMN_NAME"].ToString());
                 xml.Append("' datatype0='");
@@ -232,20 +230,20 @@ namespace QuameLia{
                 // nothing in this method catches it.
                 int dt = int.Parse(rowField["DATA_TYPE"].ToString());
 
-                switch (dt)
+                switch ((OleDbType)dt)
                 {
-                    case 2: xml.Append("int"); break;
-                    case 3: xml.Append("int"); break;
-                    case 4: xml.Append("Single"); break;
-                    case 5: xml.Append("double"); break;
-                    case 6: xml.Append("decimal"); break;
-                    case 7: xml.Append("DateTime"); break;
-                    case 11: xml.Append("bool"); break;
-                    case 17: xml.Append("byte"); break;
-                    case 72: xml.Append("string"); break;
-                    case 130: xml.Append("string"); break; //字符串
-                    case 131: xml.Append("decimal"); break;
-                    case 128: xml.Append("string"); break;
+                    case OleDbType.SmallInt: xml.Append("int"); break;
+                    case OleDbType.Integer: xml.Append("int"); break;
+                    case OleDbType.Single: xml.Append("Single"); break;
+                    case OleDbType.Double: xml.Append("double"); break;
+                    case OleDbType.Currency: xml.Append("decimal"); break;
+                    case OleDbType.Date: xml.Append("DateTime"); break;
+                    case OleDbType.Boolean: xml.Append("bool"); break;
+                    case OleDbType.UnsignedTinyInt: xml.Append("byte"); break;
+                    case OleDbType.Guid: xml.Append("string"); break;
+                    case OleDbType.WChar: xml.Append("string"); break; //字符串
+                    case OleDbType.Numeric: xml.Append("decimal"); break;
+                    case OleDbType.Binary: xml.Append("string"); break;
                     // Any code not listed here is reported as string.
                     default:xml.Append("string"); break;
                 }
@@ -277,7 +275,7 @@ namespace QuameLia{
                 xml.Append(cap);
 
                 xml.Append("' />");
-                izl += 1;
+                fieldIndex += 1;
             }
             xml.Append("\r\n</fields>");
 
@@ -434,7 +432,7 @@ namespace QuameLia{
         /// 读取视图和存储过程
         /// </summary>
         /// <returns></returns>
-        private string GetQueryDefintion()
+        private string GetQueryDefinition()
         {
             StringBuilder xml = new StringBuilder();
             xml.Append("\r\n<querys>");

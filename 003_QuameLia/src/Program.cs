@@ -8,11 +8,11 @@ namespace QuameLia
         static void Main(string[] args)
         {
             // Arguments are the database path, then the output XML path.
-            string mbd = args[0];
+            string mdb = args[0];
             string xml= args[1];
 
             Acc2Xml ax = new Acc2Xml();
-            ax.AccToXml(mbd, xml);
+            ax.AccToXml(mdb, xml);
         }
     }
 }
