@@ -23,11 +23,12 @@ namespace System.Data.OleDb
     public class OleDbConnection
     {
         // The OLE DB type code of each type name that mdb-schema's access backend prints.
-        private static readonly Dictionary<string, int> TypeCodes = new Dictionary<string, int>
+        private static readonly Dictionary<string, OleDbType> TypeCodes = new Dictionary<string, OleDbType>
         {
-            { "Byte", 17 }, { "Integer", 2 }, { "Long Integer", 3 }, { "Single", 4 }, { "Double", 5 },
-            { "Currency", 6 }, { "DateTime", 7 }, { "Boolean", 11 }, { "Replication ID", 72 },
-            { "OLE", 128 }, { "Numeric", 131 }, { "Text", 130 }, { "Memo/Hyperlink", 130 }
+            { "Byte", OleDbType.UnsignedTinyInt }, { "Integer", OleDbType.SmallInt }, { "Long Integer", OleDbType.Integer },
+            { "Single", OleDbType.Single }, { "Double", OleDbType.Double }, { "Currency", OleDbType.Currency },
+            { "DateTime", OleDbType.Date }, { "Boolean", OleDbType.Boolean }, { "Replication ID", OleDbType.Guid },
+            { "OLE", OleDbType.Binary }, { "Numeric", OleDbType.Numeric }, { "Text", OleDbType.WChar }, { "Memo/Hyperlink", OleDbType.WChar }
         };
 
         private List<KeyValuePair<string, string>> queries;
@@ -82,11 +83,11 @@ namespace System.Data.OleDb
             foreach (Match m in column.Matches(MdbTools.Run("mdb-schema", "-T", table, DataSource, "access")))
             {
                 string type = m.Groups[2].Value;
-                int code;
+                OleDbType code;
                 object size = m.Groups[3].Success ? (object)int.Parse(m.Groups[3].Value) : DBNull.Value;
                 Dictionary<string, string> properties;
                 owners.TryGetValue(m.Groups[1].Value, out properties);
-                schema.Rows.Add(m.Groups[1].Value, position++, TypeCodes.TryGetValue(type, out code) ? code : 130, !m.Groups[4].Success,
+                schema.Rows.Add(m.Groups[1].Value, position++, (int)(TypeCodes.TryGetValue(type, out code) ? code : OleDbType.WChar), !m.Groups[4].Success,
                     type == "Numeric" ? DBNull.Value : size, type == "Numeric" ? size : DBNull.Value,
                     Property(properties, "DefaultValue"), Property(properties, "Description"));
             }
